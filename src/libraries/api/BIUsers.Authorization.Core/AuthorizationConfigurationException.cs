@@ -1,0 +1,13 @@
+using System;
+
+namespace BIUsers.Authorization.Core
+{
+	public class AuthorizationConfigurationException : Exception
+
+	{
+
+		public AuthorizationConfigurationException(string message) : base(message) { }
+
+	}
+
+}
