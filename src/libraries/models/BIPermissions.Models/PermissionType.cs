@@ -1,0 +1,10 @@
+namespace BIPermissions.Models
+{
+	public enum PermissionType
+	{
+		Unknown,
+		Read,
+		Write,
+		Admin
+	}
+}
