@@ -76,7 +76,7 @@ namespace BIUsers.Authorization.Core.Tests
 		[Fact]
 		public async Task DetailsForAUser_AreFetchedOncePerUserAndTenantUntilTheCacheEntryExpires()
 		{
-			var provider = BuildServices("{\"applicationRoles\":[\"Editor\"]}", true, 0.5).GetRequiredService<IAuthorizationDetailsProvider>();
+			var provider = BuildServices("{\"applicationRoles\":[\"Editor\"]}", true, 2).GetRequiredService<IAuthorizationDetailsProvider>();
 			var details = await provider.GetEffectiveAuthorizationDetailsAsync(_alice, "tenant-a");
 			await provider.GetEffectiveAuthorizationDetailsAsync(_alice, "tenant-a");
 			await provider.GetEffectiveAuthorizationDetailsAsync(SignedIn("bob"), "tenant-a");
@@ -84,7 +84,7 @@ namespace BIUsers.Authorization.Core.Tests
 			Assert.Equal(new[] { "Editor" }, details.ApplicationRoles);
 			Assert.Equal(_endpoint + "?tenantId=tenant-a", _requests[0].RequestUri.AbsoluteUri);
 			Assert.Equal(3, _requests.Count);
-			await Task.Delay(700);
+			await Task.Delay(2500);
 			await provider.GetEffectiveAuthorizationDetailsAsync(_alice, "tenant-a");
 			Assert.Equal(4, _requests.Count);
 		}
