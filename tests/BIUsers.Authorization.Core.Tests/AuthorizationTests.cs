@@ -90,6 +90,15 @@ namespace BIUsers.Authorization.Core.Tests
 		}
 
 		[Fact]
+		public async Task DetailsForAUser_AreFetchedAgainAfterAFailedRequest()
+		{
+			var provider = BuildServices("{\"applicationRoles\":[\"Editor\"]}", true, failedRequests: 1).GetRequiredService<IAuthorizationDetailsProvider>();
+			await Assert.ThrowsAsync<HttpRequestException>(() => provider.GetEffectiveAuthorizationDetailsAsync(_alice, "tenant-a"));
+			var details = await provider.GetEffectiveAuthorizationDetailsAsync(_alice, "tenant-a");
+			Assert.Equal(new[] { "Editor" }, details.ApplicationRoles);
+		}
+
+		[Fact]
 		public async Task DetailsForAnAccessToken_AreSentWithTheBearerTokenAndNeverCached()
 		{
 			var provider = BuildServices("{}", true).GetRequiredService<IAuthorizationDetailsProvider>();
@@ -155,12 +164,16 @@ namespace BIUsers.Authorization.Core.Tests
 			return (await services.GetRequiredService<IAuthorizationService>().AuthorizeAsync(user, policyName)).Succeeded;
 		}
 
-		private ServiceProvider BuildServices(string details, bool enableCaching = false, double cacheEntryExpirationSeconds = 30.0)
+		private ServiceProvider BuildServices(string details, bool enableCaching = false, double cacheEntryExpirationSeconds = 30.0, int failedRequests = 0)
 		{
 			var services = new ServiceCollection();
 			services.AddSingleton<Func<HttpRequestMessage, string>>(request =>
 			{
 				_requests.Add(request);
+				if (_requests.Count <= failedRequests)
+				{
+					throw new HttpRequestException("The authorization API is unavailable.");
+				}
 				return details;
 			});
 			services.AddSingleton<IUserTenantProvider>(new StaticUserTenantProvider("tenant-a"));

@@ -2,12 +2,14 @@ using BIPermissions.Models;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Microsoft.Extensions.Primitives;
 using System;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace BIUsers.Authorization.Core
@@ -53,7 +55,11 @@ namespace BIUsers.Authorization.Core
 							entry.AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(expiration);
 						}
 
-						return GetEffectiveAuthorizationDetailsAsyncImpl(tenantId);
+						var failed = new CancellationTokenSource();
+						entry.AddExpirationToken(new CancellationChangeToken(failed.Token));
+						var details = GetEffectiveAuthorizationDetailsAsyncImpl(tenantId);
+						details.ContinueWith(_ => failed.Cancel(), TaskContinuationOptions.NotOnRanToCompletion | TaskContinuationOptions.ExecuteSynchronously);
+						return details;
 					});
 			}
 			
