@@ -65,7 +65,7 @@ namespace BIUsers.Authorization.Core
 				return false;
 			}
 
-			var contactIdClaim = user.Claims.Select(c => new KeyValuePair<string, string>(c.Type, c.Value)).ToList().FirstOrDefault(x => x.Key.Equals("contactId"));
+			var contactIdClaim = user.Claims.Select(c => new KeyValuePair<string, string>(c.Type, c.Value)).FirstOrDefault(x => x.Key.Equals("contactId"));
             if (contactIdClaim.Value == null || !Guid.TryParse(contactIdClaim.Value, out var contactId))
 			{
 				return false;
