@@ -42,7 +42,7 @@ namespace BIUsers.Authorization.Core
 			{
 				if (expiration == 0)
 				{
-					throw new AuthorizationConfigurationException("If caching is not desired. Please set CachingEnabled equal to false");
+					throw new AuthorizationConfigurationException("If caching is not desired. Please set EnableCaching equal to false");
 				}
 
 				return _memoryCache.GetOrCreate(
